@@ -14,7 +14,7 @@ namespace App.Media;
 /// </summary>
 public sealed partial class CapacityResultView : UserControl
 {
-    private readonly CheckContext item;
+    private readonly MediaItem item;
     private readonly bool skipPhysicalCheck;
     private DispatcherTimer? animationTimer;
     private int? failedCount;
@@ -23,7 +23,7 @@ public sealed partial class CapacityResultView : UserControl
     /// </summary>
     private ulong? totalCount;
 
-    public CapacityResultView(CheckContext item, bool skipPhysicalCheck = false)
+    public CapacityResultView(MediaItem item, bool skipPhysicalCheck = false)
     {
         this.item = item;
         this.skipPhysicalCheck = skipPhysicalCheck;

@@ -59,7 +59,7 @@ public sealed partial class DetailsDialog : Window
 	private void OnOpenLinkClick(object sender, RoutedEventArgs e)
 	{
 		// Opens the link without closing the dialog or changing the accepted state.
-		Launcher.id(ResourceStrings.kj(-116914965));
+		Launcher.Open(ResourceStrings.Get(-116914965));
 	}
 
 	private void OnWindowMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -19,7 +19,7 @@ public sealed partial class ItemDetailWindow : Window
         ApplyLabels();
         // The picture string must be an absolute URI. A null or relative value throws here, before
         // the window is shown.
-        ThumbnailImage.Source = new BitmapImage(new Uri(item.ll1lIliili11));
+        ThumbnailImage.Source = new BitmapImage(new Uri(item.IconUri));
         DisplayNameText.Text = item.DisplayName;
         SubLabelText.Text = item.SubLabel;
         MediaSubTypeText.Text = item.MediaSubType;

@@ -155,20 +155,20 @@ public sealed partial class ItemListControl : UserControl
     /// </summary>
     private static string GetItemKey(MediaItem item)
     {
-        ItemMetadata metadata = item.aqo;
+        ItemMetadata metadata = item.Source;
         if (metadata?.asz() > 0)
         {
-            return $"{StringCache.kj(-116909837)}{metadata.asz()}";
+            return $"{ResourceStrings.Get(-116909837)}{metadata.asz()}";
         }
         if (!string.IsNullOrWhiteSpace(metadata?.ata()))
         {
-            return StringCache.kj(-116909851) + metadata.ata();
+            return ResourceStrings.Get(-116909851) + metadata.ata();
         }
         if (!string.IsNullOrWhiteSpace(item.asv()))
         {
-            return StringCache.kj(-116909847) + item.asv();
+            return ResourceStrings.Get(-116909847) + item.asv();
         }
-        return StringCache.kj(-116909805) + item.DisplayName + StringCache.kj(-116909817) + item.llIiIliIllIi;
+        return ResourceStrings.Get(-116909805) + item.DisplayName + ResourceStrings.Get(-116909817) + item.llIiIliIllIi;
     }
 
     private void OnSelectionChanged(object sender, SelectionChangedEventArgs args)
@@ -187,7 +187,7 @@ public sealed partial class ItemListControl : UserControl
     /// </summary>
     private List<MediaItem> LoadAvailableItems()
     {
-        return (from candidate in ItemCatalog.cz()
+        return (from candidate in PageCatalog.cz()
                 where !excludedItems.Any((MediaItem excluded) => excluded.llIiIliIllIi.Equals(candidate.llIiIliIllIi, StringComparison.OrdinalIgnoreCase))
                 select candidate).ToList();
     }

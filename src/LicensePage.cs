@@ -35,44 +35,44 @@ public sealed partial class LicensePage : UserControl
 
 	private void ApplyTexts()
 	{
-		TitleText.Text = ResourceStrings.kj(-116913733);
-		DisclaimerText1.Text = ResourceStrings.kj(-116913684);
-		DisclaimerText2.Text = ResourceStrings.kj(-116912583);
-		DisclaimerText3.Text = ResourceStrings.kj(-116912344);
-		DisclaimerText4.Text = ResourceStrings.kj(-116912311);
-		DisclaimerText5.Text = ResourceStrings.kj(-116913118);
-		DisclaimerText6.Text = ResourceStrings.kj(-116913075);
-		DisclaimerText7.Text = ResourceStrings.kj(-116912762);
-		DisclaimerText8.Text = ResourceStrings.kj(-116912723);
-		DisclaimerText9.Text = ResourceStrings.kj(-116911510);
-		DisclaimerText10.Text = ResourceStrings.kj(-116911427);
-		DisclaimerText11.Text = ResourceStrings.kj(-116911456);
-		DisclaimerText12.Text = ResourceStrings.kj(-116911159);
-		DisclaimerText13.Text = ResourceStrings.kj(-116911108);
-		NoticeRun1.Text = ResourceStrings.kj(-116911879);
-		NoticeRun2.Text = ResourceStrings.kj(-116911846);
-		NoticeRun3.Text = ResourceStrings.kj(-116911809);
-		NoticeRun4.Text = ResourceStrings.kj(-116911778);
-		NoticeRun5.Text = ResourceStrings.kj(-116911775);
-		DisclaimerText14.Text = ResourceStrings.kj(-116911736);
-		DisclaimerText15.Text = ResourceStrings.kj(-116911693);
-		DisclaimerText16.Text = ResourceStrings.kj(-116910468);
-		DisclaimerText17.Text = ResourceStrings.kj(-116910443);
-		DisclaimerText18.Text = ResourceStrings.kj(-116910092);
-		DisclaimerText19.Text = ResourceStrings.kj(-116910099);
-		WarningRun1.Text = ResourceStrings.kj(-116910996);
-		WarningRun2.Text = ResourceStrings.kj(-116910897);
-		WarningRun3.Text = ResourceStrings.kj(-116910804);
-		DisclaimerText20.Text = ResourceStrings.kj(-116910717);
-		DisclaimerText21.Text = ResourceStrings.kj(-116910682);
-		DisclaimerText22.Text = ResourceStrings.kj(-116909487);
-		DisclaimerText23.Text = ResourceStrings.kj(-116909454);
-		DisclaimerText24.Text = ResourceStrings.kj(-116909323);
-		DisclaimerText25.Text = ResourceStrings.kj(-116909296);
-		AboutLinkRun.Text = ResourceStrings.kj(-116909303);
-		ClosingText.Text = ResourceStrings.kj(-116909268);
-		AgreeCheckBox.Content = ResourceStrings.kj(-116909191);
-		ConfirmCheckBox.Content = ResourceStrings.kj(-116909064);
+		TitleText.Text = ResourceStrings.Get(-116913733);
+		DisclaimerText1.Text = ResourceStrings.Get(-116913684);
+		DisclaimerText2.Text = ResourceStrings.Get(-116912583);
+		DisclaimerText3.Text = ResourceStrings.Get(-116912344);
+		DisclaimerText4.Text = ResourceStrings.Get(-116912311);
+		DisclaimerText5.Text = ResourceStrings.Get(-116913118);
+		DisclaimerText6.Text = ResourceStrings.Get(-116913075);
+		DisclaimerText7.Text = ResourceStrings.Get(-116912762);
+		DisclaimerText8.Text = ResourceStrings.Get(-116912723);
+		DisclaimerText9.Text = ResourceStrings.Get(-116911510);
+		DisclaimerText10.Text = ResourceStrings.Get(-116911427);
+		DisclaimerText11.Text = ResourceStrings.Get(-116911456);
+		DisclaimerText12.Text = ResourceStrings.Get(-116911159);
+		DisclaimerText13.Text = ResourceStrings.Get(-116911108);
+		NoticeRun1.Text = ResourceStrings.Get(-116911879);
+		NoticeRun2.Text = ResourceStrings.Get(-116911846);
+		NoticeRun3.Text = ResourceStrings.Get(-116911809);
+		NoticeRun4.Text = ResourceStrings.Get(-116911778);
+		NoticeRun5.Text = ResourceStrings.Get(-116911775);
+		DisclaimerText14.Text = ResourceStrings.Get(-116911736);
+		DisclaimerText15.Text = ResourceStrings.Get(-116911693);
+		DisclaimerText16.Text = ResourceStrings.Get(-116910468);
+		DisclaimerText17.Text = ResourceStrings.Get(-116910443);
+		DisclaimerText18.Text = ResourceStrings.Get(-116910092);
+		DisclaimerText19.Text = ResourceStrings.Get(-116910099);
+		WarningRun1.Text = ResourceStrings.Get(-116910996);
+		WarningRun2.Text = ResourceStrings.Get(-116910897);
+		WarningRun3.Text = ResourceStrings.Get(-116910804);
+		DisclaimerText20.Text = ResourceStrings.Get(-116910717);
+		DisclaimerText21.Text = ResourceStrings.Get(-116910682);
+		DisclaimerText22.Text = ResourceStrings.Get(-116909487);
+		DisclaimerText23.Text = ResourceStrings.Get(-116909454);
+		DisclaimerText24.Text = ResourceStrings.Get(-116909323);
+		DisclaimerText25.Text = ResourceStrings.Get(-116909296);
+		AboutLinkRun.Text = ResourceStrings.Get(-116909303);
+		ClosingText.Text = ResourceStrings.Get(-116909268);
+		AgreeCheckBox.Content = ResourceStrings.Get(-116909191);
+		ConfirmCheckBox.Content = ResourceStrings.Get(-116909064);
 	}
 
 	private void VerifyDisclaimer()
@@ -80,9 +80,9 @@ public sealed partial class LicensePage : UserControl
 		// Hashes only text inside DisclaimerPanel, so TitleText, ClosingText and the checkbox
 		// labels are not covered. Any change to that text, including order or whitespace, fails
 		// the ordinal comparison with the stored digest.
-		if (!string.Equals(ComputeHash(CollectText(DisclaimerPanel)), ResourceStrings.kj(-116910079), StringComparison.Ordinal))
+		if (!string.Equals(ComputeHash(CollectText(DisclaimerPanel)), ResourceStrings.Get(-116910079), StringComparison.Ordinal))
 		{
-			MessageBox.Show(ResourceStrings.kj(-116910008), ResourceStrings.kj(-116909945), MessageBoxButton.OK, MessageBoxImage.Hand);
+			MessageBox.Show(ResourceStrings.Get(-116910008), ResourceStrings.Get(-116909945), MessageBoxButton.OK, MessageBoxImage.Hand);
 			// Exit code 1 marks a failed disclaimer check.
 			Application.Current.Shutdown(1);
 		}
@@ -173,6 +173,6 @@ public sealed partial class LicensePage : UserControl
 
 	private void OnAboutLinkClick(object sender, RoutedEventArgs e)
 	{
-		new AboutWindow().ShowDialog();
+		new DetailsDialog().ShowDialog();
 	}
 }

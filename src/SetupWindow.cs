@@ -19,7 +19,7 @@ namespace App.Media
         /// </summary>
         private Action primaryAction;
         private Action nextAction;
-        private CheckContext selectedItem;
+        private MediaItem selectedItem;
         private ConnectionState connectionState;
         private CheckResult currentSession;
         private CheckResult previousSession;
@@ -27,7 +27,7 @@ namespace App.Media
         private bool transferStopped;
         private bool transferClosed;
         private bool closeConfirmed;
-        private List<CheckContext> items = new List<CheckContext>();
+        private List<MediaItem> items = new List<MediaItem>();
 
         internal CheckResult CurrentSession
         {
@@ -82,7 +82,7 @@ namespace App.Media
             {
                 // Any failure while loading the icon is ignored, so the window still opens with
                 // the default icon.
-                this.Icon = new BitmapImage(new Uri(ResourceStrings.kj(-116914735)));
+                this.Icon = new BitmapImage(new Uri(ResourceStrings.Get(-116914735)));
             }
             catch
             {
@@ -151,7 +151,7 @@ namespace App.Media
             {
                 return;
             }
-            ConfirmDialog dialog = new ConfirmDialog(ResourceStrings.kj(-116913641), ResourceStrings.kj(-116913658)) { Owner = this };
+            ConfirmDialog dialog = new ConfirmDialog(ResourceStrings.Get(-116913641), ResourceStrings.Get(-116913658)) { Owner = this };
             dialog.ShowDialog();
             // Any outcome other than a confirmation, including dismissing the dialog, cancels the
             // close.
@@ -173,12 +173,12 @@ namespace App.Media
 
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
-            Launcher.id(ResourceStrings.kj(-116914965));
+            Launcher.Open(ResourceStrings.Get(-116914965));
         }
 
         private void ChangeButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfirmDialog dialog = new ConfirmDialog(ResourceStrings.kj(-116913623), ResourceStrings.kj(-116913596)) { Owner = this };
+            ConfirmDialog dialog = new ConfirmDialog(ResourceStrings.Get(-116913623), ResourceStrings.Get(-116913596)) { Owner = this };
             dialog.ShowDialog();
             if (dialog.GetConfirmed())
             {
@@ -211,7 +211,7 @@ namespace App.Media
         private void OnCapacityRunStateChanged(bool e)
         {
             this.nextButton.IsEnabled = !e;
-            this.statusText.Text = (e ? ResourceStrings.kj(-116914101) : ResourceStrings.kj(-116913354));
+            this.statusText.Text = (e ? ResourceStrings.Get(-116914101) : ResourceStrings.Get(-116913354));
         }
 
         private void OnCapacitySucceeded()
@@ -225,13 +225,13 @@ namespace App.Media
         private void OnCapacitySkipped()
         {
             this.primaryButton.Visibility = Visibility.Visible;
-            this.actionTitleText.Text = ResourceStrings.kj(-116914171);
+            this.actionTitleText.Text = ResourceStrings.Get(-116914171);
             this.primaryAction = new Action(this.ShowWelcome);
             this.nextButton.IsEnabled = false;
-            this.statusText.Text = ResourceStrings.kj(-116914101);
+            this.statusText.Text = ResourceStrings.Get(-116914101);
         }
 
-        private void OnItemSelected(CheckContext e)
+        private void OnItemSelected(MediaItem e)
         {
             this.selectedItem = e;
         }
@@ -244,7 +244,7 @@ namespace App.Media
         private void OnTransferRunningChanged(bool e)
         {
             this.nextButton.IsEnabled = !e;
-            this.statusText.Text = (e ? ResourceStrings.kj(-116914080) : ResourceStrings.kj(-116913181));
+            this.statusText.Text = (e ? ResourceStrings.Get(-116914080) : ResourceStrings.Get(-116913181));
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace App.Media
         private void OnTransferStarted()
         {
             this.nextButton.IsEnabled = true;
-            this.statusText.Text = ResourceStrings.kj(-116914171);
+            this.statusText.Text = ResourceStrings.Get(-116914171);
             this.nextAction = new Action(this.ShowWelcome);
             this.primaryButton.Visibility = Visibility.Collapsed;
         }
@@ -321,7 +321,7 @@ namespace App.Media
         /// <summary>
         /// Shows a warning when nothing is selected. Callers must then return to the item list.
         /// </summary>
-        private bool TryGetSelectedItem(out CheckContext e)
+        private bool TryGetSelectedItem(out MediaItem e)
         {
             if (this.selectedItem != null)
             {
@@ -329,7 +329,7 @@ namespace App.Media
                 return true;
             }
             e = null;
-            System.Windows.MessageBox.Show(this, ResourceStrings.kj(-116913543), ResourceStrings.kj(-116913444), MessageBoxButton.OK, MessageBoxImage.Warning);
+            System.Windows.MessageBox.Show(this, ResourceStrings.Get(-116913543), ResourceStrings.Get(-116913444), MessageBoxButton.OK, MessageBoxImage.Warning);
             return false;
         }
 
@@ -340,7 +340,7 @@ namespace App.Media
             this.contentBorder.Visibility = Visibility.Collapsed;
             this.actionBorder.Visibility = Visibility.Collapsed;
             WelcomePage welcomePage = new WelcomePage();
-            welcomePage.ard += new Action(this.ShowLicense);
+            welcomePage.StartRequested += new Action(this.ShowLicense);
             this.contentHost.Content = welcomePage;
         }
 
@@ -349,16 +349,16 @@ namespace App.Media
             this.stepPanelBorder.Visibility = Visibility.Collapsed;
             this.contentBorder.Visibility = Visibility.Collapsed;
             // Next starts disabled and is enabled only by the licence page's acceptance event.
-            this.ConfigureActions(ResourceStrings.kj(-116913459), new Action(this.ShowWelcome), new Action(this.ShowMediaList), false, ResourceStrings.kj(-116913416), true);
+            this.ConfigureActions(ResourceStrings.Get(-116913459), new Action(this.ShowWelcome), new Action(this.ShowMediaList), false, ResourceStrings.Get(-116913416), true);
             LicensePage licensePage = new LicensePage();
-            licensePage.arc += new Action<bool>(this.OnLicenseAcceptedChanged);
+            licensePage.AgreementChanged += new Action<bool>(this.OnLicenseAcceptedChanged);
             this.contentHost.Content = licensePage;
         }
 
         private void ShowMediaList()
         {
-            this.ShowStep(ResourceStrings.kj(-116913437), 1);
-            this.ConfigureActions(ResourceStrings.kj(-116913354), new Action(this.ShowLicense), new Action(this.LoadItemsAndShowList), false, ResourceStrings.kj(-116913416), true);
+            this.ShowStep(ResourceStrings.Get(-116913437), 1);
+            this.ConfigureActions(ResourceStrings.Get(-116913354), new Action(this.ShowLicense), new Action(this.LoadItemsAndShowList), false, ResourceStrings.Get(-116913416), true);
             MediaListControl mediaList = new MediaListControl();
             mediaList.BusyChanged += new Action<bool>(this.OnMediaListStateChanged);
             this.contentHost.Content = mediaList;
@@ -368,11 +368,11 @@ namespace App.Media
         {
             SetupWindow.StepState state = new SetupWindow.StepState();
             state.owner = this;
-            this.ShowStep(ResourceStrings.kj(-116913371), 2);
+            this.ShowStep(ResourceStrings.Get(-116913371), 2);
             // The Next action is bound to the shared state before the list control exists. The
             // control is stored on that same state after it is created.
             state.listControl = null;
-            this.ConfigureActions(ResourceStrings.kj(-116913330), new Action(this.ShowMediaList), new Action(state.wr), false, ResourceStrings.kj(-116913416), true);
+            this.ConfigureActions(ResourceStrings.Get(-116913330), new Action(this.ShowMediaList), new Action(state.wr), false, ResourceStrings.Get(-116913416), true);
             state.listControl = new ItemListControl(this.items);
             state.listControl.SelectionStateChanged += new Action<bool>(state.wr);
             this.contentHost.Content = state.listControl;
@@ -380,11 +380,11 @@ namespace App.Media
 
         private void ShowCapacityCheck()
         {
-            this.ShowStep(ResourceStrings.kj(-116913283), 3);
-            this.ConfigureActions(ResourceStrings.kj(-116913354), new Action(this.ShowMediaList), new Action(this.ShowItemDetails), false, ResourceStrings.kj(-116913276), true);
+            this.ShowStep(ResourceStrings.Get(-116913283), 3);
+            this.ConfigureActions(ResourceStrings.Get(-116913354), new Action(this.ShowMediaList), new Action(this.ShowItemDetails), false, ResourceStrings.Get(-116913276), true);
             // Without a selection the wizard falls back to the item list, which sets up its own
             // actions again.
-            if (!this.TryGetSelectedItem(out CheckContext item))
+            if (!this.TryGetSelectedItem(out MediaItem item))
             {
                 this.ShowItemList();
                 return;
@@ -402,26 +402,26 @@ namespace App.Media
 
         private void ShowItemDetails()
         {
-            this.ShowStep(ResourceStrings.kj(-116913269), 4);
-            this.ConfigureActions(ResourceStrings.kj(-116913354), new Action(this.ShowMediaList), new Action(this.ShowTransfer), false, ResourceStrings.kj(-116913416), true);
-            if (!this.TryGetSelectedItem(out CheckContext item))
+            this.ShowStep(ResourceStrings.Get(-116913269), 4);
+            this.ConfigureActions(ResourceStrings.Get(-116913354), new Action(this.ShowMediaList), new Action(this.ShowTransfer), false, ResourceStrings.Get(-116913416), true);
+            if (!this.TryGetSelectedItem(out MediaItem item))
             {
                 this.ShowItemList();
                 return;
             }
             // With no current session the panel receives null.
             ItemDetailsPanel detailsPanel = new ItemDetailsPanel(item, this.CurrentSession?.fz());
-            detailsPanel.ItemSelected += new Action<CheckContext>(this.OnItemSelected);
+            detailsPanel.ItemSelected += new Action<MediaItem>(this.OnItemSelected);
             detailsPanel.AvailabilityChanged += new Action<bool>(this.OnAvailabilityChanged);
             this.contentHost.Content = detailsPanel;
         }
 
         private void ShowTransfer()
         {
-            this.ShowStep(ResourceStrings.kj(-116913212), 5);
+            this.ShowStep(ResourceStrings.Get(-116913212), 5);
             // The primary button is hidden on the transfer step.
-            this.ConfigureActions(ResourceStrings.kj(-116913181), new Action(this.ShowItemDetails), new Action(this.ShowResult), false, ResourceStrings.kj(-116913276), false);
-            if (!this.TryGetSelectedItem(out CheckContext item))
+            this.ConfigureActions(ResourceStrings.Get(-116913181), new Action(this.ShowItemDetails), new Action(this.ShowResult), false, ResourceStrings.Get(-116913276), false);
+            if (!this.TryGetSelectedItem(out MediaItem item))
             {
                 this.ShowItemList();
                 return;
@@ -439,7 +439,7 @@ namespace App.Media
             this.stepPanelBorder.Visibility = Visibility.Collapsed;
             this.contentBorder.Visibility = Visibility.Visible;
             this.actionBorder.Visibility = Visibility.Collapsed;
-            if (!this.TryGetSelectedItem(out CheckContext item))
+            if (!this.TryGetSelectedItem(out MediaItem item))
             {
                 this.ShowItemList();
                 return;
@@ -447,19 +447,19 @@ namespace App.Media
             // Cleared before a new scan may start, so the result of an earlier scan is not kept on
             // this page.
             this.LastResult = null;
-            // A scan starts only when the session reports fy(), the connection state is one of the
-            // two listed, and the item yields a non-negative asz(). A null aqo gives -1 and skips
+            // A scan starts only when the session reports IsPassed(), the connection state is one of the
+            // two listed, and the item yields a non-negative asz(). A null Source gives -1 and skips
             // it.
-            bool flag = this.CurrentSession?.fy() ?? false;
+            bool flag = this.CurrentSession?.IsPassed() ?? false;
             if (flag)
             {
                 flag = this.connectionState == ConnectionState.FullCapacity || this.connectionState == ConnectionState.NonFullCapacityNoBackup;
                 if (flag)
                 {
-                    int num = item.aqo?.asz() ?? -1;
+                    int num = item.Source?.asz() ?? -1;
                     if (num >= 0)
                     {
-                        ConnectionState scenario = Installer.hp(this.connectionState, item.aqo.atd());
+                        ConnectionState scenario = Installer.hp(this.connectionState, item.Source.GetTotalBytes());
                         // The scan is not awaited, so the result page is built at once. The
                         // continuation is scheduled on the UI context so LastResult is set on the
                         // dispatcher thread.
@@ -469,7 +469,7 @@ namespace App.Media
                 }
             }
             // Next closes the window, which still goes through the confirmation in OnClosing.
-            this.ConfigureActions(ResourceStrings.kj(-116914158), new Action(this.ShowWelcome), new Action(this.CloseWindow), true, ResourceStrings.kj(-116914171), false);
+            this.ConfigureActions(ResourceStrings.Get(-116914158), new Action(this.ShowWelcome), new Action(this.CloseWindow), true, ResourceStrings.Get(-116914171), false);
             // Must follow ConfigureActions, which always collapses the action panel and the change
             // button.
             this.actionPanel.Visibility = Visibility.Visible;

@@ -19,7 +19,7 @@ public sealed partial class WelcomePage : UserControl
 	{
 		InitializeComponent();
 		// The version text is set once here. The other texts are reassigned on every Loaded.
-		VersionText.Text = ResourceStrings.kj(-116905461);
+		VersionText.Text = ResourceStrings.Get(-116905461);
 	}
 
 	private void OnLoaded(object sender, RoutedEventArgs e)
@@ -55,6 +55,6 @@ public sealed partial class WelcomePage : UserControl
 	private void OnLinkButtonClick(object sender, RoutedEventArgs e)
 	{
 		// Runs from the "?" button in the top right corner.
-		Launcher.id(ResourceStrings.kj(-116915197));
+		Launcher.Open(ResourceStrings.Get(-116915197));
 	}
 }
