@@ -10,7 +10,7 @@ namespace App.Media
 {
     public sealed partial class TransferProgressView : UserControl
     {
-        private readonly CheckContext context;
+        private readonly MediaItem context;
 
         private readonly string requestLabel;
 
@@ -29,7 +29,7 @@ namespace App.Media
         private ulong chunkCount;
         private ulong totalBytes;
         private ulong doneBytes;
-        private string totalText = ResourceStrings.kj(-116907218);
+        private string totalText = ResourceStrings.Get(-116907218);
 
         private bool running;
         private bool stopping;
@@ -38,7 +38,7 @@ namespace App.Media
         private readonly bool optionFlag;
         private readonly Stopwatch stopwatch = new Stopwatch();
 
-        public TransferProgressView(CheckContext context, string label = null, bool option = false)
+        public TransferProgressView(MediaItem context, string label = null, bool option = false)
         {
             this.context = context;
             requestLabel = label ?? string.Empty;
@@ -81,12 +81,12 @@ namespace App.Media
 
         private async void Run()
         {
-            var source = context.aqo;
+            var source = context.Source;
 
             // Returns before creating the cancellation source, so it stays null and OnUnloaded has
             // to use a null-conditional call.
-            if (source == null || source.atd() == 0) {
-                ShowError(ResourceStrings.kj(-116908683));
+            if (source == null || source.GetTotalBytes() == 0) {
+                ShowError(ResourceStrings.Get(-116908683));
                 return;
             }
 
@@ -94,20 +94,20 @@ namespace App.Media
             var token = cancellation.Token;
 
             RunningChanged?.Invoke(true);
-            statusText.Text = ResourceStrings.kj(-116908610);
+            statusText.Text = ResourceStrings.Get(-116908610);
             progressBar.Value = 0;
-            percentText.Text = ResourceStrings.kj(-116908581);
-            elapsedText.Text = ResourceStrings.kj(-116908596);
-            remainingText.Text = ResourceStrings.kj(-116908560);
+            percentText.Text = ResourceStrings.Get(-116908581);
+            elapsedText.Text = ResourceStrings.Get(-116908596);
+            remainingText.Text = ResourceStrings.Get(-116908560);
 
             chunkSize = 100000000UL;
             // Rounds up so a partial final chunk still counts. For example, 250,000,000 bytes
             // gives 2 full chunks plus a remainder, so 3 chunks.
-            chunkCount = (source.atd() / chunkSize) + (source.atd() % chunkSize > 0 ? 1UL : 0UL);
-            totalBytes = source.atd();
+            chunkCount = (source.GetTotalBytes() / chunkSize) + (source.GetTotalBytes() % chunkSize > 0 ? 1UL : 0UL);
+            totalBytes = source.GetTotalBytes();
             doneBytes = 0;
-            totalText = FormatSize((long)source.atd());
-            sizeText.Text = ResourceStrings.kj(-116908572) + totalText;
+            totalText = FormatSize((long)source.GetTotalBytes());
+            sizeText.Text = ResourceStrings.Get(-116908572) + totalText;
 
             var request = new TransferRequest {
                 aqj = source,
@@ -121,6 +121,7 @@ namespace App.Media
             stopwatch.Restart();
             running = true;
             refreshTimer.Start();
+            watchTimer.Start();
 
             CheckResult result;
 
@@ -135,7 +136,7 @@ namespace App.Media
 
                 if (!stopping)
                 {
-                    statusText.Text = ResourceStrings.kj(-116908567);
+                    statusText.Text = ResourceStrings.Get(-116908567);
                     RunningChanged?.Invoke(true);
                 }
 
@@ -181,7 +182,7 @@ namespace App.Media
                     failedWindow.SetPreviousSession(failure);
                 }
 
-                ShowError(ResourceStrings.kj(-116907512) + ex.Message);
+                ShowError(ResourceStrings.Get(-116907512) + ex.Message);
                 return;
             }
 
@@ -195,13 +196,13 @@ namespace App.Media
             }
 
             progressBar.Value = 100;
-            percentText.Text = ResourceStrings.kj(-116907399);
-            statusText.Text = ResourceStrings.kj(-116907412);
-            titleText.Text = ResourceStrings.kj(-116907389);
-            resultText.Text = result.asp() == 0 ? ResourceStrings.kj(-116907247) : ResourceStrings.kj(-116907308);
+            percentText.Text = ResourceStrings.Get(-116907399);
+            statusText.Text = ResourceStrings.Get(-116907412);
+            titleText.Text = ResourceStrings.Get(-116907389);
+            resultText.Text = result.GetFailedCount() == 0 ? ResourceStrings.Get(-116907247) : ResourceStrings.Get(-116907308);
             elapsedText.Text = FormatTime(stopwatch.Elapsed);
-            remainingText.Text = ResourceStrings.kj(-116908596);
-            sizeText.Text = totalText + ResourceStrings.kj(-116907228) + totalText;
+            remainingText.Text = ResourceStrings.Get(-116908596);
+            sizeText.Text = totalText + ResourceStrings.Get(-116907228) + totalText;
 
             RunningChanged?.Invoke(false);
 
@@ -216,13 +217,13 @@ namespace App.Media
                 return;
 
             // -1 stands for no source drive, and then the check is skipped.
-            var index = context.aqo?.asz() ?? -1;
+            var index = context.Source?.asz() ?? -1;
 
             if (index < 0)
                 return;
 
             if (!PageCatalog.cy(index))
-                ShowError(ResourceStrings.kj(-116907178));
+                ShowError(ResourceStrings.Get(-116907178));
         }
 
         private void UpdateProgress()
@@ -236,14 +237,14 @@ namespace App.Media
             // push doneBytes up to the full size.
             var percent = totalBytes == 0UL ? 0.0 : Math.Min(100.0, done * 100.0 / totalBytes);
             progressBar.Value = percent;
-            percentText.Text = percent.ToString(ResourceStrings.kj(-116915362)) + ResourceStrings.kj(-116907107);
+            percentText.Text = percent.ToString(ResourceStrings.Get(-116915362)) + ResourceStrings.Get(-116907107);
 
             if (running)
-                statusText.Text = ResourceStrings.kj(-116907131);
+                statusText.Text = ResourceStrings.Get(-116907131);
 
             elapsedText.Text = FormatTime(stopwatch.Elapsed);
             remainingText.Text = FormatRemaining(stopwatch.Elapsed, done, totalBytes);
-            sizeText.Text = FormatSize((long)done) + ResourceStrings.kj(-116907228) + totalText;
+            sizeText.Text = FormatSize((long)done) + ResourceStrings.Get(-116907228) + totalText;
         }
 
         private void ShowError(string message)
@@ -258,21 +259,21 @@ namespace App.Media
             errorShown = true;
 
             Dispatcher.BeginInvoke(new Action(() => {
-                resultText.Text = ResourceStrings.kj(-116908106);
+                resultText.Text = ResourceStrings.Get(-116908106);
                 progressBar.Value = 0;
             }));
         }
 
         private static string FormatSize(long value)
         {
-            return ByteFormatter.co(value);
+            return ByteFormatter.Format((ulong)value);
         }
 
         private static string FormatTime(TimeSpan time)
         {
             // Hours appear only once the run reaches one hour or more. Shorter times show minutes
             // and seconds only.
-            return time.TotalHours >= 1 ? $"{((int)time.TotalHours).ToString(ResourceStrings.kj(-116907098))}{ResourceStrings.kj(-116909817)}{time.Minutes.ToString(ResourceStrings.kj(-116907098))}{ResourceStrings.kj(-116909817)}{time.Seconds.ToString(ResourceStrings.kj(-116907098))}" : $"{time.Minutes.ToString(ResourceStrings.kj(-116907098))}{ResourceStrings.kj(-116909817)}{time.Seconds.ToString(ResourceStrings.kj(-116907098))}";
+            return time.TotalHours >= 1 ? $"{((int)time.TotalHours).ToString(ResourceStrings.Get(-116907098))}{ResourceStrings.Get(-116909817)}{time.Minutes.ToString(ResourceStrings.Get(-116907098))}{ResourceStrings.Get(-116909817)}{time.Seconds.ToString(ResourceStrings.Get(-116907098))}" : $"{time.Minutes.ToString(ResourceStrings.Get(-116907098))}{ResourceStrings.Get(-116909817)}{time.Seconds.ToString(ResourceStrings.Get(-116907098))}";
         }
 
         private static string FormatRemaining(TimeSpan elapsed, ulong done, ulong total)
@@ -280,10 +281,10 @@ namespace App.Media
             // A zero total or zero done would make the ratio divide by zero. Under half a second
             // of elapsed time, the placeholder text is shown instead of an estimate.
             if (total == 0 || done == 0 || elapsed.TotalSeconds < 0.5)
-                return ResourceStrings.kj(-116908560);
+                return ResourceStrings.Get(-116908560);
 
             if (done >= total)
-                return ResourceStrings.kj(-116908596);
+                return ResourceStrings.Get(-116908596);
 
             // Scales elapsed time by the ratio of remaining to done bytes. For 60 s elapsed with
             // 100,000,000 of 400,000,000 done, this gives 60 × 3 = 180 s.
@@ -291,7 +292,7 @@ namespace App.Media
 
             // Rejects NaN, infinity or negative values before they reach TimeSpan.FromSeconds.
             if (double.IsNaN(seconds) || double.IsInfinity(seconds) || seconds < 0)
-                return ResourceStrings.kj(-116908560);
+                return ResourceStrings.Get(-116908560);
 
             return FormatTime(TimeSpan.FromSeconds(seconds));
         }
