@@ -1,0 +1,7 @@
+namespace App.Media;
+
+public enum ConnectionState
+{
+    FullCapacity,
+    NonFullCapacityNoBackup
+}
