@@ -11,11 +11,12 @@ namespace App.Media;
 public static class PageCatalog
 {
     private const string DrivePicture = "pack://application:,,,/Images/drive.png";
+    private const string UsbDiskQuery = "SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'";
 
     public static List<MediaItem> cz()
     {
         List<MediaItem> items = new List<MediaItem>();
-        using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'");
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher(UsbDiskQuery);
         foreach (ManagementObject disk in searcher.Get())
         {
             // Size is missing while a card reader holds no card, and then counts as 0.
@@ -40,11 +41,13 @@ public static class PageCatalog
     }
 
     /// <summary>
-    /// Whether the disk with this index is still attached.
+    /// Whether the disk with this index is still attached. The transfer page asks every second,
+    /// so the volumes are not looked up.
     /// </summary>
     public static bool cy(int index)
     {
-        return cz().Any(item => item.Source.asz() == index);
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher(UsbDiskQuery);
+        return searcher.Get().Cast<ManagementObject>().Any(disk => Convert.ToInt32(disk["Index"]) == index);
     }
 
     /// <summary>
