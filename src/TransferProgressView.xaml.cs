@@ -133,11 +133,12 @@ namespace App.Media
             {
                 running = false;
                 refreshTimer.Stop();
+                watchTimer.Stop();
 
                 if (!stopping)
                 {
                     statusText.Text = ResourceStrings.Get(-116908567);
-                    RunningChanged?.Invoke(true);
+                    RunningChanged?.Invoke(false);
                 }
 
                 return;
@@ -146,6 +147,7 @@ namespace App.Media
             {
                 running = false;
                 refreshTimer.Stop();
+                watchTimer.Stop();
 
                 ulong doneSoFar;
                 lock (progressLock) {
@@ -182,6 +184,7 @@ namespace App.Media
                     failedWindow.SetPreviousSession(failure);
                 }
 
+                RunningChanged?.Invoke(false);
                 ShowError(ResourceStrings.Get(-116907512) + ex.Message);
                 return;
             }
@@ -189,6 +192,7 @@ namespace App.Media
             stopwatch.Stop();
             running = false;
             refreshTimer.Stop();
+            watchTimer.Stop();
 
             lock (progressLock) {
                 // Forces the count to the full size so any later read shows the test as complete.
