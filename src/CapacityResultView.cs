@@ -94,9 +94,9 @@ public sealed partial class CapacityResultView : UserControl
 
         var physicalTotalBytes = phy.GetTotalCount();
         var writtenBytes = phy.GetFailedCount();
-        // This is the failed count divided by the total count, capped at 1. A zero total gives 1.
+        // This is the failed count divided by the total count, capped at 1. A zero total gives 0.
         // Example: 25 failed of 1000 gives 0.025.
-        var healthRatio = physicalTotalBytes > 0 ? Math.Min(1d, writtenBytes / (double)physicalTotalBytes) : 1d;
+        var healthRatio = physicalTotalBytes > 0 ? Math.Min(1d, writtenBytes / (double)physicalTotalBytes) : 0d;
         var spaceBase = item.Source?.GetTotalBytes() ?? phy.GetTotalBytes();
         // This scales the byte size by the share not counted as failed, rounded to whole bytes.
         // Example: 64,000,000,000 × (1 − 0.025) = 62,400,000,000.
@@ -106,8 +106,7 @@ public sealed partial class CapacityResultView : UserControl
         // 0.005, which falls under the threshold.
         var hasDamage = healthRatio >= 0.01d;
         // This is true when nothing failed and either the file list covers every counted item or
-        // the second phase passed. A zero total count makes the ratio 1 and hasDamage true, yet
-        // this can still be true and then overrides the damage message.
+        // the second phase passed.
         var hasReceiptErrors = (!hasMetrics && phy.GetTotalCount() > 0 && (ulong)phy.GetFiles().Count >= phy.GetTotalCount()) || (phy.IsPassed() && !hasMetrics);
         // On this path usb.IsPassed() is already true, because the failing case returned earlier.
         var isClean = usb.IsPassed() && hasReceiptErrors;
@@ -226,7 +225,7 @@ public sealed partial class CapacityResultView : UserControl
             // Cubic ease-out: at t = 0.5 the gauge shows 0.875 of the target, and at t = 1 it
             // shows all of it.
             var eased = 1d - Math.Pow(1d - t, 3d);
-            DrawGauge(ratio * eased);
+            DrawGauge(ratio * eased, runningBarColor.Color);
             if (step >= durationMs)
             {
                 animationTimer.Stop();
@@ -238,14 +237,15 @@ public sealed partial class CapacityResultView : UserControl
         animationTimer.Start();
     }
 
-    private void DrawGauge(double ratio)
+    private void DrawGauge(double ratio, Color zeroColor)
     {
         GaugeCanvas.Children.Clear();
         // Near 0 or 1 a whole ring is drawn instead of arcs. An arc whose start and end points
-        // coincide draws nothing in WPF, so a 0° to 360° arc would vanish.
+        // coincide draws nothing in WPF, so a 0° to 360° arc would vanish. Near 0 the ring takes
+        // the caller's colour, so an untested drive gets a grey ring and not a healthy one.
         if (ratio <= 0.0001d)
         {
-            DrawRing(80d, 80d, 72d, 44d, Color.FromRgb(10, 138, 34));
+            DrawRing(80d, 80d, 72d, 44d, zeroColor);
             return;
         }
 
@@ -411,8 +411,8 @@ public sealed partial class CapacityResultView : UserControl
         ulong totalSpaceFromController = item.Source?.GetTotalBytes() ?? 0UL;
         ulong physicalTotalBytes = phy?.GetTotalCount() ?? 0UL;
         int writtenBytes = phy?.GetFailedCount() ?? 0;
-        // Unlike RefreshResult, a zero total count gives ratio 0 here, and the byte size does not
-        // fall back to the previous session.
+        // As in RefreshResult, a zero total count gives ratio 0. Unlike there, the byte size does
+        // not fall back to the previous session.
         double healthRatio = physicalTotalBytes > 0 ? Math.Min(1d, writtenBytes / (double)physicalTotalBytes) : 0d;
         ulong remainingBytes = (ulong)Math.Round(totalSpaceFromController * Math.Max(0d, 1d - healthRatio));
         bool hasReceiptErrors = phy != null
