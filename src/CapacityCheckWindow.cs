@@ -50,17 +50,17 @@ public sealed partial class CapacityCheckWindow : UserControl
 
         TransferRequest request = new TransferRequest
         {
-            aqj = item.Source,
-            aqk = 100000000UL
+            Source = item.Source,
+            ChunkSize = 100000000UL
         };
-        request.ed(RequestFlag.Quick);
-        request.ed(true);
-        request.ed(item.GetPath());
+        request.SetFlag(RequestFlag.Quick);
+        request.SetVerify(true);
+        request.SetFolder(item.GetPath());
 
         CheckResult result;
         try
         {
-            result = await engine.gn(request, null, cancellation.Token);
+            result = await engine.RunAsync(request, null, cancellation.Token);
         }
         catch (OperationCanceledException)
         {
@@ -70,10 +70,10 @@ public sealed partial class CapacityCheckWindow : UserControl
         catch (Exception ex)
         {
             result = new CheckResult();
-            result.fy(false);
-            result.fy(ex.Message);
+            result.SetPassed(false);
+            result.SetErrorMessage(ex.Message);
             // As on the transfer page, only an IOException carries its Win32 error as the code.
-            result.fy(ex is System.IO.IOException ? ex.HResult & 0xFFFF : 0);
+            result.SetErrorCode(ex is System.IO.IOException ? ex.HResult & 0xFFFF : 0);
         }
 
         RunProgress.IsIndeterminate = false;

@@ -31,22 +31,22 @@ public sealed class CheckResult
         this.files = files;
     }
 
-    public void fy(bool value)
+    public void SetPassed(bool value)
     {
         passed = value;
     }
 
-    public void fy(string message)
+    public void SetErrorMessage(string message)
     {
         errorMessage = message;
     }
 
-    public void fy(int code)
+    public void SetErrorCode(int code)
     {
         errorCode = code;
     }
 
-    public void fz(ulong count)
+    public void SetTotalCount(ulong count)
     {
         totalCount = count;
     }
@@ -54,7 +54,7 @@ public sealed class CheckResult
     /// <summary>
     /// The folder the run wrote to.
     /// </summary>
-    public string fz()
+    public string GetFolder()
     {
         return folder;
     }

@@ -25,7 +25,7 @@ public sealed class CheckService : IDisposable
     /// Runs off the calling thread. Write errors, such as a full disk, and cancellation are
     /// thrown; a chunk that reads back wrong or not at all fails its entry instead.
     /// </summary>
-    public Task<CheckResult> gn(TransferRequest request, IProgress<ProgressReport> progress, CancellationToken token)
+    public Task<CheckResult> RunAsync(TransferRequest request, IProgress<ProgressReport> progress, CancellationToken token)
     {
         return Task.Run(() => Run(request, progress, token), token);
     }
@@ -38,9 +38,9 @@ public sealed class CheckService : IDisposable
     private CheckResult Run(TransferRequest request, IProgress<ProgressReport> progress, CancellationToken token)
     {
         Stopwatch stopwatch = Stopwatch.StartNew();
-        ulong size = request.aqj.GetTotalBytes();
+        ulong size = request.Source.GetTotalBytes();
         // Rounds up, so a short last chunk still gets its own file.
-        ulong count = size / request.aqk + (size % request.aqk > 0 ? 1UL : 0UL);
+        ulong count = size / request.ChunkSize + (size % request.ChunkSize > 0 ? 1UL : 0UL);
         if (request.flag == RequestFlag.Quick)
         {
             count = Math.Min(count, 1UL);
@@ -59,16 +59,16 @@ public sealed class CheckService : IDisposable
             firstError ??= error;
         }
         CheckResult result = new CheckResult(request.folder, size, stopwatch.Elapsed, files);
-        result.fy(firstError == null);
-        result.fy(firstError);
-        result.fz(count);
+        result.SetPassed(firstError == null);
+        result.SetErrorMessage(firstError);
+        result.SetTotalCount(count);
         return result;
     }
 
     private void WriteChunk(TransferRequest request, ulong index, ulong size, CancellationToken token)
     {
-        ulong start = index * request.aqk;
-        ulong end = Math.Min(start + request.aqk, size);
+        ulong start = index * request.ChunkSize;
+        ulong end = Math.Min(start + request.ChunkSize, size);
         using (stream = new FileStream(ChunkPath(request, index), FileMode.Create, FileAccess.Write, FileShare.None, 0))
         {
             for (ulong offset = start; offset < end; offset += BufferSize)
@@ -87,8 +87,8 @@ public sealed class CheckService : IDisposable
     {
         progress?.Report(new ProgressReport(ReportState.Verifying, index));
         string path = ChunkPath(request, index);
-        ulong start = index * request.aqk;
-        ulong end = Math.Min(start + request.aqk, size);
+        ulong start = index * request.ChunkSize;
+        ulong end = Math.Min(start + request.ChunkSize, size);
         try
         {
             using (stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 0))

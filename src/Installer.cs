@@ -10,7 +10,7 @@ public static class Installer
     /// The scan's scenario: the given state while the disk has a size, else
     /// NonFullCapacityNoBackup.
     /// </summary>
-    public static ConnectionState hp(ConnectionState state, ulong size)
+    public static ConnectionState GetScenario(ConnectionState state, ulong size)
     {
         return size > 0 ? state : ConnectionState.NonFullCapacityNoBackup;
     }
@@ -19,11 +19,11 @@ public static class Installer
     /// Looks the disk up again off the calling thread. A missing disk fails; under FullCapacity
     /// the disk must still report a size.
     /// </summary>
-    public static Task<ScanResult> hp(int diskIndex, ConnectionState scenario, CancellationToken token)
+    public static Task<ScanResult> ScanAsync(int diskIndex, ConnectionState scenario, CancellationToken token)
     {
         return Task.Run(() =>
         {
-            MediaItem item = PageCatalog.cz().FirstOrDefault(candidate => candidate.Source?.asz() == diskIndex);
+            MediaItem item = PageCatalog.GetItems().FirstOrDefault(candidate => candidate.Source?.GetDiskIndex() == diskIndex);
             if (item == null)
             {
                 return new ScanResult(false, $"ディスク {diskIndex} が見つかりません", null);

@@ -23,8 +23,8 @@ public sealed partial class ItemDetailWindow : Window
         DisplayNameText.Text = item.DisplayName;
         SubLabelText.Text = item.SubLabel;
         MediaSubTypeText.Text = item.MediaSubType;
-        DetailText1.Text = item.llIiIliIllIi;
-        DetailText2.Text = item.IiliIiIlilII;
+        DetailText1.Text = item.DeviceId;
+        DetailText2.Text = item.PnpDeviceId;
     }
 
     public bool GetDialogResult()

@@ -33,7 +33,7 @@ public sealed partial class ItemDetailsPanel : UserControl
     private async void OnLoaded(object sender, RoutedEventArgs args)
     {
         // The drive is looked up again by its device id, so a pulled drive keeps Next disabled.
-        MediaItem fresh = await Task.Run(() => PageCatalog.cz().FirstOrDefault(candidate => candidate.llIiIliIllIi.Equals(item.llIiIliIllIi, StringComparison.OrdinalIgnoreCase)));
+        MediaItem fresh = await Task.Run(() => PageCatalog.GetItems().FirstOrDefault(candidate => candidate.DeviceId.Equals(item.DeviceId, StringComparison.OrdinalIgnoreCase)));
         if (fresh != null)
         {
             ItemSelected?.Invoke(fresh);

@@ -150,25 +150,26 @@ public sealed partial class ItemListControl : UserControl
     }
 
     /// <summary>
-    /// The key comes from the first usable field: a positive asz, then a non-blank ata, then a
-    /// non-blank asv, else DisplayName with llIiIliIllIi. Null metadata falls through to asv.
+    /// The key comes from the first usable field: a positive disk index, then a non-blank device
+    /// key, then a non-blank serial number, else DisplayName with DeviceId. Null metadata falls
+    /// through to the serial number.
     /// </summary>
     private static string GetItemKey(MediaItem item)
     {
         ItemMetadata metadata = item.Source;
-        if (metadata?.asz() > 0)
+        if (metadata?.GetDiskIndex() > 0)
         {
-            return $"{ResourceStrings.Get(-116909837)}{metadata.asz()}";
+            return $"{ResourceStrings.Get(-116909837)}{metadata.GetDiskIndex()}";
         }
-        if (!string.IsNullOrWhiteSpace(metadata?.ata()))
+        if (!string.IsNullOrWhiteSpace(metadata?.GetDeviceKey()))
         {
-            return ResourceStrings.Get(-116909851) + metadata.ata();
+            return ResourceStrings.Get(-116909851) + metadata.GetDeviceKey();
         }
-        if (!string.IsNullOrWhiteSpace(item.asv()))
+        if (!string.IsNullOrWhiteSpace(item.GetSerialNumber()))
         {
-            return ResourceStrings.Get(-116909847) + item.asv();
+            return ResourceStrings.Get(-116909847) + item.GetSerialNumber();
         }
-        return ResourceStrings.Get(-116909805) + item.DisplayName + ResourceStrings.Get(-116909817) + item.llIiIliIllIi;
+        return ResourceStrings.Get(-116909805) + item.DisplayName + ResourceStrings.Get(-116909817) + item.DeviceId;
     }
 
     private void OnSelectionChanged(object sender, SelectionChangedEventArgs args)
@@ -182,13 +183,13 @@ public sealed partial class ItemListControl : UserControl
     }
 
     /// <summary>
-    /// This runs on a worker thread. It drops any candidate whose llIiIliIllIi matches an excluded
+    /// This runs on a worker thread. It drops any candidate whose DeviceId matches an excluded
     /// item, ignoring case.
     /// </summary>
     private List<MediaItem> LoadAvailableItems()
     {
-        return (from candidate in PageCatalog.cz()
-                where !excludedItems.Any((MediaItem excluded) => excluded.llIiIliIllIi.Equals(candidate.llIiIliIllIi, StringComparison.OrdinalIgnoreCase))
+        return (from candidate in PageCatalog.GetItems()
+                where !excludedItems.Any((MediaItem excluded) => excluded.DeviceId.Equals(candidate.DeviceId, StringComparison.OrdinalIgnoreCase))
                 select candidate).ToList();
     }
 }

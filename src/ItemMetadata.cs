@@ -19,12 +19,12 @@ public sealed class ItemMetadata
     /// <summary>
     /// The disk index, or -1 when there is none.
     /// </summary>
-    public int asz()
+    public int GetDiskIndex()
     {
         return index;
     }
 
-    public string ata()
+    public string GetDeviceKey()
     {
         return key;
     }

@@ -31,14 +31,9 @@ public sealed class MediaItem
     /// <summary>
     /// The device id, which the item list compares to exclude drives. Never null.
     /// </summary>
-    public string llIiIliIllIi { get; set; } = string.Empty;
+    public string DeviceId { get; set; } = string.Empty;
 
-    public string IiliIiIlilII { get; set; }
-
-    public string asv()
-    {
-        return serialNumber;
-    }
+    public string PnpDeviceId { get; set; }
 
     /// <summary>
     /// The root of the drive's volume, such as E:\, or empty text when it has none.

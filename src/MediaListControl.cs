@@ -21,7 +21,7 @@ public sealed partial class MediaListControl : UserControl
     private async void OnLoaded(object sender, RoutedEventArgs args)
     {
         // The catalog is read on a worker thread, and Next is enabled once the list shows.
-        ItemListView.ItemsSource = await Task.Run(PageCatalog.cz);
+        ItemListView.ItemsSource = await Task.Run(PageCatalog.GetItems);
         BusyChanged?.Invoke(true);
     }
 }

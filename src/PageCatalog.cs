@@ -13,7 +13,7 @@ public static class PageCatalog
     private const string DrivePicture = "pack://application:,,,/Images/drive.png";
     private const string UsbDiskQuery = "SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB'";
 
-    public static List<MediaItem> cz()
+    public static List<MediaItem> GetItems()
     {
         List<MediaItem> items = new List<MediaItem>();
         using ManagementObjectSearcher searcher = new ManagementObjectSearcher(UsbDiskQuery);
@@ -29,8 +29,8 @@ public static class PageCatalog
                 CapacityText = ByteFormatter.Format(size),
                 IconUri = DrivePicture,
                 Source = new ItemMetadata(Convert.ToInt32(disk["Index"]), disk["PNPDeviceID"] as string, size),
-                llIiIliIllIi = disk["DeviceID"] as string ?? string.Empty,
-                IiliIiIlilII = disk["PNPDeviceID"] as string,
+                DeviceId = disk["DeviceID"] as string ?? string.Empty,
+                PnpDeviceId = disk["PNPDeviceID"] as string,
                 path = GetVolumeRoot(disk),
                 model = disk["Model"] as string,
                 serialNumber = disk["SerialNumber"] as string,
@@ -44,7 +44,7 @@ public static class PageCatalog
     /// Whether the disk with this index is still attached. The transfer page asks every second,
     /// so the volumes are not looked up.
     /// </summary>
-    public static bool cy(int index)
+    public static bool IsAttached(int index)
     {
         using ManagementObjectSearcher searcher = new ManagementObjectSearcher(UsbDiskQuery);
         return searcher.Get().Cast<ManagementObject>().Any(disk => Convert.ToInt32(disk["Index"]) == index);

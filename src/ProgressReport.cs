@@ -17,12 +17,12 @@ public sealed class ProgressReport
         this.chunkIndex = chunkIndex;
     }
 
-    public ReportState ast()
+    public ReportState GetState()
     {
         return state;
     }
 
-    public ulong ho()
+    public ulong GetChunkIndex()
     {
         return chunkIndex;
     }

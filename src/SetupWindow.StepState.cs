@@ -7,7 +7,7 @@ namespace App.Media
             /// <summary>
             /// Next is enabled while the item list has a selection.
             /// </summary>
-            public void wr(bool e)
+            public void SetNextEnabled(bool e)
             {
                 this.owner.nextButton.IsEnabled = e;
             }
@@ -16,7 +16,7 @@ namespace App.Media
             /// Next on step 2: the selected item is confirmed in ItemDetailWindow before the
             /// capacity check starts; a cancel stays on the list.
             /// </summary>
-            public void wr()
+            public void ConfirmSelection()
             {
                 MediaItem item = this.listControl.SelectedItem;
                 ItemDetailWindow dialog = new ItemDetailWindow(item) { Owner = this.owner };

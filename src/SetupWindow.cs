@@ -196,7 +196,7 @@ namespace App.Media
 
         private void LoadItemsAndShowList()
         {
-            this.items = PageCatalog.cz();
+            this.items = PageCatalog.GetItems();
             this.ShowItemList();
         }
 
@@ -372,9 +372,9 @@ namespace App.Media
             // The Next action is bound to the shared state before the list control exists. The
             // control is stored on that same state after it is created.
             state.listControl = null;
-            this.ConfigureActions(ResourceStrings.Get(-116913330), new Action(this.ShowMediaList), new Action(state.wr), false, ResourceStrings.Get(-116913416), true);
+            this.ConfigureActions(ResourceStrings.Get(-116913330), new Action(this.ShowMediaList), new Action(state.ConfirmSelection), false, ResourceStrings.Get(-116913416), true);
             state.listControl = new ItemListControl(this.items);
-            state.listControl.SelectionStateChanged += new Action<bool>(state.wr);
+            state.listControl.SelectionStateChanged += new Action<bool>(state.SetNextEnabled);
             this.contentHost.Content = state.listControl;
         }
 
@@ -410,7 +410,7 @@ namespace App.Media
                 return;
             }
             // With no current session the panel receives null.
-            ItemDetailsPanel detailsPanel = new ItemDetailsPanel(item, this.CurrentSession?.fz());
+            ItemDetailsPanel detailsPanel = new ItemDetailsPanel(item, this.CurrentSession?.GetFolder());
             detailsPanel.ItemSelected += new Action<MediaItem>(this.OnItemSelected);
             detailsPanel.AvailabilityChanged += new Action<bool>(this.OnAvailabilityChanged);
             this.contentHost.Content = detailsPanel;
@@ -426,7 +426,7 @@ namespace App.Media
                 this.ShowItemList();
                 return;
             }
-            TransferProgressView transferView = new TransferProgressView(item, this.CurrentSession?.fz(), this.transferStopped);
+            TransferProgressView transferView = new TransferProgressView(item, this.CurrentSession?.GetFolder(), this.transferStopped);
             transferView.RunningChanged += new Action<bool>(this.OnTransferRunningChanged);
             transferView.Started += new Action(this.OnTransferStarted);
             transferView.Stopped += new Action(this.OnTransferStopped);
@@ -448,22 +448,22 @@ namespace App.Media
             // this page.
             this.LastResult = null;
             // A scan starts only when the session reports IsPassed(), the connection state is one of the
-            // two listed, and the item yields a non-negative asz(). A null Source gives -1 and skips
-            // it.
+            // two listed, and the item yields a non-negative disk index. A null Source gives -1 and
+            // skips it.
             bool flag = this.CurrentSession?.IsPassed() ?? false;
             if (flag)
             {
                 flag = this.connectionState == ConnectionState.FullCapacity || this.connectionState == ConnectionState.NonFullCapacityNoBackup;
                 if (flag)
                 {
-                    int num = item.Source?.asz() ?? -1;
+                    int num = item.Source?.GetDiskIndex() ?? -1;
                     if (num >= 0)
                     {
-                        ConnectionState scenario = Installer.hp(this.connectionState, item.Source.GetTotalBytes());
+                        ConnectionState scenario = Installer.GetScenario(this.connectionState, item.Source.GetTotalBytes());
                         // The scan is not awaited, so the result page is built at once. The
                         // continuation is scheduled on the UI context so LastResult is set on the
                         // dispatcher thread.
-                        Installer.hp(num, scenario, default(global::System.Threading.CancellationToken))
+                        Installer.ScanAsync(num, scenario, default(global::System.Threading.CancellationToken))
                             .ContinueWith<ScanResult>(new Func<global::System.Threading.Tasks.Task<ScanResult>, ScanResult>(this.StoreLastResult), global::System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }

@@ -110,13 +110,13 @@ namespace App.Media
             sizeText.Text = ResourceStrings.Get(-116908572) + totalText;
 
             var request = new TransferRequest {
-                aqj = source,
-                aqk = chunkSize
+                Source = source,
+                ChunkSize = chunkSize
             };
 
-            request.ed(default(RequestFlag));
-            request.ed(true);
-            request.ed(requestLabel);
+            request.SetFlag(default(RequestFlag));
+            request.SetVerify(true);
+            request.SetFolder(requestLabel);
 
             stopwatch.Restart();
             running = true;
@@ -127,7 +127,7 @@ namespace App.Media
 
             try {
                 var progress = new Progress<ProgressReport>(OnProgress);
-                result = await engine.gn(request, progress, token);
+                result = await engine.RunAsync(request, progress, token);
             }
             catch (OperationCanceledException)
             {
@@ -161,8 +161,8 @@ namespace App.Media
                     if (Window.GetWindow(this) is SetupWindow finishedWindow)
                     {
                         var partial = new CheckResult();
-                        partial.fy(true);
-                        partial.fz(chunkCount);
+                        partial.SetPassed(true);
+                        partial.SetTotalCount(chunkCount);
                         finishedWindow.SetPreviousSession(partial);
                     }
 
@@ -177,10 +177,10 @@ namespace App.Media
                 if (Window.GetWindow(this) is SetupWindow failedWindow)
                 {
                     var failure = new CheckResult();
-                    failure.fy(false);
-                    failure.fy(ex.Message);
-                    failure.fy(errorCode);
-                    failure.fz(chunkCount);
+                    failure.SetPassed(false);
+                    failure.SetErrorMessage(ex.Message);
+                    failure.SetErrorCode(errorCode);
+                    failure.SetTotalCount(chunkCount);
                     failedWindow.SetPreviousSession(failure);
                 }
 
@@ -221,12 +221,12 @@ namespace App.Media
                 return;
 
             // -1 stands for no source drive, and then the check is skipped.
-            var index = context.Source?.asz() ?? -1;
+            var index = context.Source?.GetDiskIndex() ?? -1;
 
             if (index < 0)
                 return;
 
-            if (!PageCatalog.cy(index))
+            if (!PageCatalog.IsAttached(index))
                 ShowError(ResourceStrings.Get(-116907178));
         }
 
@@ -332,7 +332,7 @@ namespace App.Media
         private void OnProgress(ProgressReport report)
         {
             // Reports in any state other than writing or verifying leave the byte count unchanged.
-            switch (report.ast())
+            switch (report.GetState())
             {
                 case ReportState.Writing:
                 case ReportState.Verifying:
@@ -344,10 +344,10 @@ namespace App.Media
 
             lock (progressLock)
             {
-                // Counts ho() plus one chunks as done, capped at chunkCount and then at
-                // totalBytes. For 250,000,000 bytes and ho() of 2 this gives 300,000,000, which is
-                // clamped to 250,000,000.
-                var done = (ulong)Math.Min(report.ho() + 1UL, chunkCount) * chunkSize;
+                // Counts the chunk index plus one chunks as done, capped at chunkCount and then at
+                // totalBytes. For 250,000,000 bytes and chunk index 2 this gives 300,000,000, which
+                // is clamped to 250,000,000.
+                var done = (ulong)Math.Min(report.GetChunkIndex() + 1UL, chunkCount) * chunkSize;
                 doneBytes = Math.Min(done, totalBytes);
             }
         }

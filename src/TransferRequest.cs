@@ -22,11 +22,11 @@ public sealed class TransferRequest
     internal bool verify;
     internal string folder;
 
-    public ItemMetadata aqj { get; set; }
+    public ItemMetadata Source { get; set; }
 
-    public ulong aqk { get; set; }
+    public ulong ChunkSize { get; set; }
 
-    public void ed(RequestFlag value)
+    public void SetFlag(RequestFlag value)
     {
         flag = value;
     }
@@ -34,12 +34,12 @@ public sealed class TransferRequest
     /// <summary>
     /// Whether each chunk is read back after writing.
     /// </summary>
-    public void ed(bool value)
+    public void SetVerify(bool value)
     {
         verify = value;
     }
 
-    public void ed(string value)
+    public void SetFolder(string value)
     {
         folder = value;
     }

@@ -22,14 +22,14 @@ public sealed class CheckServiceTests : IDisposable
 
     private async Task<CheckResult> Run(ulong size, RequestFlag flag, Action<ProgressReport> onReport = null, string target = null, CancellationToken token = default)
     {
-        TransferRequest request = new TransferRequest { aqj = new ItemMetadata(1, "disk", size), aqk = ChunkSize };
-        request.ed(flag);
-        request.ed(true);
-        request.ed(target ?? folder);
+        TransferRequest request = new TransferRequest { Source = new ItemMetadata(1, "disk", size), ChunkSize = ChunkSize };
+        request.SetFlag(flag);
+        request.SetVerify(true);
+        request.SetFolder(target ?? folder);
         using CheckService engine = new CheckService();
-        return await engine.gn(request, new Recorder(report =>
+        return await engine.RunAsync(request, new Recorder(report =>
         {
-            reports.Add($"{report.ast()} {report.ho()}");
+            reports.Add($"{report.GetState()} {report.GetChunkIndex()}");
             onReport?.Invoke(report);
         }), token);
     }
@@ -45,7 +45,7 @@ public sealed class CheckServiceTests : IDisposable
         Assert.Equal(3, result.GetFiles().Count);
         Assert.Equal(0, result.GetFailedCount());
         Assert.Equal(4_000_000UL, result.GetTotalBytes());
-        Assert.Equal(folder, result.fz());
+        Assert.Equal(folder, result.GetFolder());
         Assert.Equal(new[] { "Writing 0", "Writing 1", "Writing 2", "Verifying 0", "Verifying 1", "Verifying 2" }, reports);
         Assert.Equal(1_000_000L, new FileInfo(Path.Combine(folder, "000002.bin")).Length);
     }
@@ -55,17 +55,17 @@ public sealed class CheckServiceTests : IDisposable
     {
         CheckResult result = await Run(4_000_000UL, default, report =>
         {
-            if (report.ast() != ReportState.Verifying)
+            if (report.GetState() != ReportState.Verifying)
             {
                 return;
             }
             // A drive that wraps its addresses returns the first chunk's data for the second;
             // the third is gone.
-            if (report.ho() == 1)
+            if (report.GetChunkIndex() == 1)
             {
                 File.Copy(Path.Combine(folder, "000000.bin"), Path.Combine(folder, "000001.bin"), true);
             }
-            else if (report.ho() == 2)
+            else if (report.GetChunkIndex() == 2)
             {
                 File.Delete(Path.Combine(folder, "000002.bin"));
             }

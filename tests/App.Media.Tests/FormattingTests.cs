@@ -20,7 +20,7 @@ public sealed class FormattingTests
     [Fact]
     public void ScenarioKeepsTheStateOnlyForASizedDisk()
     {
-        Assert.Equal(ConnectionState.FullCapacity, Installer.hp(ConnectionState.FullCapacity, 64_000_000_000UL));
-        Assert.Equal(ConnectionState.NonFullCapacityNoBackup, Installer.hp(ConnectionState.FullCapacity, 0UL));
+        Assert.Equal(ConnectionState.FullCapacity, Installer.GetScenario(ConnectionState.FullCapacity, 64_000_000_000UL));
+        Assert.Equal(ConnectionState.NonFullCapacityNoBackup, Installer.GetScenario(ConnectionState.FullCapacity, 0UL));
     }
 }
