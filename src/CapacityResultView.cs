@@ -92,31 +92,31 @@ public sealed partial class CapacityResultView : UserControl
             return;
         }
 
-        var physicalTotalBytes = phy.GetTotalCount();
-        var writtenBytes = phy.GetFailedCount();
+        var totalChunks = phy.GetTotalCount();
+        var failedChunks = phy.GetFailedCount();
         // This is the failed count divided by the total count, capped at 1. A zero total gives 0.
         // Example: 25 failed of 1000 gives 0.025.
-        var healthRatio = physicalTotalBytes > 0 ? Math.Min(1d, writtenBytes / (double)physicalTotalBytes) : 0d;
+        var failedRatio = totalChunks > 0 ? Math.Min(1d, failedChunks / (double)totalChunks) : 0d;
         var spaceBase = item.Source?.GetTotalBytes() ?? phy.GetTotalBytes();
         // This scales the byte size by the share not counted as failed, rounded to whole bytes.
         // Example: 64,000,000,000 × (1 − 0.025) = 62,400,000,000.
-        var remainingBytes = (ulong)Math.Round(spaceBase * Math.Max(0d, 1d - healthRatio));
-        var hasMetrics = writtenBytes > 0;
+        var remainingBytes = (ulong)Math.Round(spaceBase * Math.Max(0d, 1d - failedRatio));
+        var hasFailures = failedChunks > 0;
         // Below 1% the result is not treated as damaged. For example, 5 failed of 1000 gives
         // 0.005, which falls under the threshold.
-        var hasDamage = healthRatio >= 0.01d;
+        var hasDamage = failedRatio >= 0.01d;
         // This is true when nothing failed and either the file list covers every counted item or
         // the second phase passed.
-        var hasReceiptErrors = (!hasMetrics && phy.GetTotalCount() > 0 && (ulong)phy.GetFiles().Count >= phy.GetTotalCount()) || (phy.IsPassed() && !hasMetrics);
+        var fullRunPassed = (!hasFailures && phy.GetTotalCount() > 0 && (ulong)phy.GetFiles().Count >= phy.GetTotalCount()) || (phy.IsPassed() && !hasFailures);
         // On this path usb.IsPassed() is already true, because the failing case returned earlier.
-        var isClean = usb.IsPassed() && hasReceiptErrors;
+        var isClean = usb.IsPassed() && fullRunPassed;
         // Damage is checked first, then the case with no failures counted, then the case with
         // minor failures.
-        string msg = hasDamage ? ResourceStrings.Get(-116905183) : !hasMetrics ? ResourceStrings.Get(-116905037) : ResourceStrings.Get(-116904989);
-        string detail = hasDamage ? ResourceStrings.Get(-116905098) + FormatBytes(spaceBase) + ResourceStrings.Get(-116905113) + FormatBytes(remainingBytes) + ResourceStrings.Get(-116905076) : !hasMetrics ? ResourceStrings.Get(-116905020) : ResourceStrings.Get(-116905936) + writtenBytes.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116905900) + FormatRatio(healthRatio) + ResourceStrings.Get(-116905076);
+        string msg = hasDamage ? ResourceStrings.Get(-116905183) : !hasFailures ? ResourceStrings.Get(-116905037) : ResourceStrings.Get(-116904989);
+        string detail = hasDamage ? ResourceStrings.Get(-116905098) + FormatBytes(spaceBase) + ResourceStrings.Get(-116905113) + FormatBytes(remainingBytes) + ResourceStrings.Get(-116905076) : !hasFailures ? ResourceStrings.Get(-116905020) : ResourceStrings.Get(-116905936) + failedChunks.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116905900) + FormatRatio(failedRatio) + ResourceStrings.Get(-116905076);
         // Only this path passes hasMetrics as true. The two early returns pass false and get the
         // grey ring.
-        ShowResult(isClean, healthRatio, remainingBytes, spaceBase, writtenBytes, physicalTotalBytes, isClean ? ResourceStrings.Get(-116905863) : msg, isClean ? ResourceStrings.Get(-116905840) : detail, true);
+        ShowResult(isClean, failedRatio, remainingBytes, spaceBase, failedChunks, totalChunks, isClean ? ResourceStrings.Get(-116905863) : msg, isClean ? ResourceStrings.Get(-116905840) : detail, true);
         ErrorBanner.Visibility = Visibility.Collapsed;
     }
 
@@ -150,9 +150,9 @@ public sealed partial class CapacityResultView : UserControl
         ProgressDetailText.Foreground = ParseBrush(ResourceStrings.Get(-116908416));
     }
 
-    private void ShowResult(bool isClean, double healthRatio, ulong? remainingBytes, ulong totalBytes, int writtenBytes, ulong physicalTotalBytes, string statusTitle, string explanation, bool hasMetrics)
+    private void ShowResult(bool isClean, double failedRatio, ulong? remainingBytes, ulong totalBytes, int failedChunks, ulong totalChunks, string statusTitle, string explanation, bool hasMetrics)
     {
-        var damageRatio = Math.Max(0d, 1d - healthRatio);
+        var healthyRatio = Math.Max(0d, 1d - failedRatio);
         BadgeBorder.BorderBrush = ParseBrush(isClean ? ResourceStrings.Get(-116905725) : ResourceStrings.Get(-116909649));
         BadgeBorder.Background = ParseBrush(isClean ? ResourceStrings.Get(-116908215) : ResourceStrings.Get(-116909639));
         LogoImage.Source = LoadIcon(isClean ? ResourceStrings.Get(-116905695) : ResourceStrings.Get(-116905679));
@@ -164,10 +164,10 @@ public sealed partial class CapacityResultView : UserControl
         {
             // The counts are kept only when a total exists. When they are null, the space text
             // falls back to plain percentages.
-            failedCount = physicalTotalBytes > 0 ? writtenBytes : null;
-            totalCount = physicalTotalBytes > 0 ? physicalTotalBytes : null;
-            AnimateGauge(healthRatio, ParseBrush(isClean ? ResourceStrings.Get(-116908100) : ResourceStrings.Get(-116909649)));
-            UpdateSpaceText(healthRatio, failedCount, totalCount);
+            failedCount = totalChunks > 0 ? failedChunks : null;
+            totalCount = totalChunks > 0 ? totalChunks : null;
+            AnimateGauge(failedRatio, ParseBrush(isClean ? ResourceStrings.Get(-116908100) : ResourceStrings.Get(-116909649)));
+            UpdateSpaceText(failedRatio, failedCount, totalCount);
             FreeSpaceText.Foreground = ParseBrush(ResourceStrings.Get(-116906363));
             UsedSpaceText.Foreground = ParseBrush(ResourceStrings.Get(-116906363));
             TotalTitle.Foreground = ParseBrush(ResourceStrings.Get(-116905645));
@@ -195,9 +195,9 @@ public sealed partial class CapacityResultView : UserControl
         {
             // When isClean is true the full size is shown. Otherwise the remaining size is shown.
             ProgressValueText.Text = isClean ? FormatBytes(totalBytes) : FormatBytes(remainingBytes.Value);
-            // The percent is rounded to a whole number. With healthRatio 0.025, damageRatio is
+            // The percent is rounded to a whole number. With failedRatio 0.025, healthyRatio is
             // 0.975 and the text shows 98.
-            ProgressDetailText.Text = isClean ? ResourceStrings.Get(-116905554) : ResourceStrings.Get(-116905577) + FormatBytes(totalBytes) + ResourceStrings.Get(-116905600) + Math.Round(damageRatio * 100d) + ResourceStrings.Get(-116905545);
+            ProgressDetailText.Text = isClean ? ResourceStrings.Get(-116905554) : ResourceStrings.Get(-116905577) + FormatBytes(totalBytes) + ResourceStrings.Get(-116905600) + Math.Round(healthyRatio * 100d) + ResourceStrings.Get(-116905545);
         }
         else
         {
@@ -221,7 +221,7 @@ public sealed partial class CapacityResultView : UserControl
         animationTimer.Tick += (_, _) =>
         {
             step++;
-            var t = step / (double)durationMs;
+            var t = step / durationMs;
             // Cubic ease-out: at t = 0.5 the gauge shows 0.875 of the target, and at t = 1 it
             // shows all of it.
             var eased = 1d - Math.Pow(1d - t, 3d);
@@ -258,9 +258,9 @@ public sealed partial class CapacityResultView : UserControl
         // The red arc starts at 12 o'clock and sweeps clockwise over the ratio share, and green
         // fills the rest. For example, 0.25 gives red from 0° to 90°, which is top to the right
         // side.
-        var healthyAngle = ratio * 360d;
-        DrawArc(80d, 80d, 72d, 44d, 0d, healthyAngle, Color.FromRgb(230, 0, 0));
-        DrawArc(80d, 80d, 72d, 44d, healthyAngle, 360d, Color.FromRgb(10, 138, 34));
+        var failedAngle = ratio * 360d;
+        DrawArc(80d, 80d, 72d, 44d, 0d, failedAngle, Color.FromRgb(230, 0, 0));
+        DrawArc(80d, 80d, 72d, 44d, failedAngle, 360d, Color.FromRgb(10, 138, 34));
     }
 
     private void DrawRing(double centerX, double centerY, double outerRadius, double innerRadius, Color color)
@@ -312,24 +312,24 @@ public sealed partial class CapacityResultView : UserControl
         UpdateSpaceText(currentRatio, failedCount, totalCount);
     }
 
-    private void UpdateSpaceText(double ratio, int? writtenBytes, ulong? physicalTotalBytes)
+    private void UpdateSpaceText(double ratio, int? failedChunks, ulong? totalChunks)
     {
         // Both percents are rounded to one decimal. Example: ratio 0.025 gives 97.5 and 2.5.
         var healthPercent = Math.Round((1d - ratio) * 100d, 1);
         var damagePercent = Math.Round(ratio * 100d, 1);
-        ulong remainingBytes = 0UL;
-        if (physicalTotalBytes.HasValue && writtenBytes.HasValue)
+        ulong passedChunks = 0UL;
+        if (totalChunks.HasValue && failedChunks.HasValue)
         {
             // A negative count is treated as 0. The remaining count is clamped at 0 when failures
             // reach the total. Example: 1000 total and 25 failed leave 975.
-            var safeWrittenBytes = (ulong)Math.Max(0, writtenBytes.Value);
-            remainingBytes = physicalTotalBytes.Value > safeWrittenBytes
-                ? physicalTotalBytes.Value - safeWrittenBytes
+            var safeFailedChunks = (ulong)Math.Max(0, failedChunks.Value);
+            passedChunks = totalChunks.Value > safeFailedChunks
+                ? totalChunks.Value - safeFailedChunks
                 : 0UL;
         }
 
-        FreeSpaceText.Text = ResourceStrings.Get(-116905490) + (physicalTotalBytes.HasValue && writtenBytes.HasValue ? remainingBytes.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatPercent(healthPercent) + ResourceStrings.Get(-116904434) : FormatPercent(healthPercent));
-        UsedSpaceText.Text = ResourceStrings.Get(-116904393) + (physicalTotalBytes.HasValue && writtenBytes.HasValue ? writtenBytes.Value.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatRatio(ratio) + ResourceStrings.Get(-116904434) : FormatPercent(damagePercent));
+        FreeSpaceText.Text = ResourceStrings.Get(-116905490) + (totalChunks.HasValue && failedChunks.HasValue ? passedChunks.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatPercent(healthPercent) + ResourceStrings.Get(-116904434) : FormatPercent(healthPercent));
+        UsedSpaceText.Text = ResourceStrings.Get(-116904393) + (totalChunks.HasValue && failedChunks.HasValue ? failedChunks.Value.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatRatio(ratio) + ResourceStrings.Get(-116904434) : FormatPercent(damagePercent));
     }
 
     private static string FormatPercent(double value)
@@ -409,20 +409,20 @@ public sealed partial class CapacityResultView : UserControl
         CheckResult? usb = setupWindow?.CurrentSession;
         CheckResult? phy = setupWindow?.PreviousSession;
         ulong totalSpaceFromController = item.Source?.GetTotalBytes() ?? 0UL;
-        ulong physicalTotalBytes = phy?.GetTotalCount() ?? 0UL;
-        int writtenBytes = phy?.GetFailedCount() ?? 0;
+        ulong totalChunks = phy?.GetTotalCount() ?? 0UL;
+        int failedChunks = phy?.GetFailedCount() ?? 0;
         // As in RefreshResult, a zero total count gives ratio 0. Unlike there, the byte size does
         // not fall back to the previous session.
-        double healthRatio = physicalTotalBytes > 0 ? Math.Min(1d, writtenBytes / (double)physicalTotalBytes) : 0d;
-        ulong remainingBytes = (ulong)Math.Round(totalSpaceFromController * Math.Max(0d, 1d - healthRatio));
-        bool hasReceiptErrors = phy != null
-            && ((writtenBytes == 0 && phy.GetTotalCount() > 0 && (ulong)phy.GetFiles().Count >= phy.GetTotalCount())
-                || (phy.IsPassed() && writtenBytes == 0));
-        bool isClean = (usb?.IsPassed() ?? false) && hasReceiptErrors;
-        // This sums the elapsed time of both sessions. bootTime is now minus that sum.
-        TimeSpan uptime = (usb?.GetElapsed() ?? TimeSpan.Zero) + (phy?.GetElapsed() ?? TimeSpan.Zero);
-        DateTime bootTime = DateTime.Now - uptime;
-        string signature = BuildSignature(bootTime, item.GetVendor());
+        double failedRatio = totalChunks > 0 ? Math.Min(1d, failedChunks / (double)totalChunks) : 0d;
+        ulong remainingBytes = (ulong)Math.Round(totalSpaceFromController * Math.Max(0d, 1d - failedRatio));
+        bool fullRunPassed = phy != null
+            && ((failedChunks == 0 && phy.GetTotalCount() > 0 && (ulong)phy.GetFiles().Count >= phy.GetTotalCount())
+                || (phy.IsPassed() && failedChunks == 0));
+        bool isClean = (usb?.IsPassed() ?? false) && fullRunPassed;
+        // This sums the elapsed time of both sessions. startTime is now minus that sum.
+        TimeSpan totalElapsed = (usb?.GetElapsed() ?? TimeSpan.Zero) + (phy?.GetElapsed() ?? TimeSpan.Zero);
+        DateTime startTime = DateTime.Now - totalElapsed;
+        string signature = BuildSignature(startTime, item.GetVendor());
 
         var sb = new System.Text.StringBuilder(ResourceStrings.Get(-116904064));
         sb.AppendLine();
@@ -476,10 +476,10 @@ public sealed partial class CapacityResultView : UserControl
             var visibleCount = usb.GetFiles().Count > 0 ? (ulong)usb.GetFiles().Count(file => file.IsFailed()) : usb.GetErrorCount();
             sb.AppendLine(ResourceStrings.Get(-116904766) + visibleCount.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904675) + usb.GetTotalCount().ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904711));
 
-            string s1 = DescribeError(usb.GetErrorMessage(), usb.GetErrorCode());
-            if (!string.IsNullOrEmpty(s1))
+            string quickErrorText = DescribeError(usb.GetErrorMessage(), usb.GetErrorCode());
+            if (!string.IsNullOrEmpty(quickErrorText))
             {
-                sb.AppendLine(ResourceStrings.Get(-116904692) + s1);
+                sb.AppendLine(ResourceStrings.Get(-116904692) + quickErrorText);
             }
 
             if (!string.IsNullOrWhiteSpace(usb.GetErrorMessage()))
@@ -508,36 +508,36 @@ public sealed partial class CapacityResultView : UserControl
         }
         else
         {
-            sb.AppendLine(ResourceStrings.Get(-116903977) + (hasReceiptErrors ? ResourceStrings.Get(-116903991) : ResourceStrings.Get(-116903994)));
+            sb.AppendLine(ResourceStrings.Get(-116903977) + (fullRunPassed ? ResourceStrings.Get(-116903991) : ResourceStrings.Get(-116903994)));
             sb.AppendLine(ResourceStrings.Get(-116904766) + phy.GetTotalCount().ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904711));
-            ulong jm = physicalTotalBytes > 0 ? physicalTotalBytes - (ulong)writtenBytes : 0UL;
-            sb.AppendLine(ResourceStrings.Get(-116904461) + (physicalTotalBytes > 0 ? jm.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatPercent((1d - healthRatio) * 100d) + ResourceStrings.Get(-116904434) : ResourceStrings.Get(-116906202)));
-            sb.AppendLine(ResourceStrings.Get(-116903404) + (physicalTotalBytes > 0 ? writtenBytes.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatRatio(healthRatio) + ResourceStrings.Get(-116904434) : ResourceStrings.Get(-116906202)));
+            ulong passedChunks = totalChunks > 0 ? totalChunks - (ulong)failedChunks : 0UL;
+            sb.AppendLine(ResourceStrings.Get(-116904461) + (totalChunks > 0 ? passedChunks.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatPercent((1d - failedRatio) * 100d) + ResourceStrings.Get(-116904434) : ResourceStrings.Get(-116906202)));
+            sb.AppendLine(ResourceStrings.Get(-116903404) + (totalChunks > 0 ? failedChunks.ToString(ResourceStrings.Get(-116905949)) + ResourceStrings.Get(-116904421) + FormatRatio(failedRatio) + ResourceStrings.Get(-116904434) : ResourceStrings.Get(-116906202)));
 
-            sb.AppendLine(ResourceStrings.Get(-116903411) + FormatRatio(healthRatio));
-            if (!hasReceiptErrors)
+            sb.AppendLine(ResourceStrings.Get(-116903411) + FormatRatio(failedRatio));
+            if (!fullRunPassed)
             {
-                string s2 = DescribeError(phy.GetErrorMessage(), phy.GetErrorCode());
-                if (!string.IsNullOrEmpty(s2))
+                string fullErrorText = DescribeError(phy.GetErrorMessage(), phy.GetErrorCode());
+                if (!string.IsNullOrEmpty(fullErrorText))
                 {
-                    sb.AppendLine(ResourceStrings.Get(-116904692) + s2);
+                    sb.AppendLine(ResourceStrings.Get(-116904692) + fullErrorText);
                     sb.AppendLine(ResourceStrings.Get(-116904645) + phy.GetErrorMessage());
                 }
                 else
                 {
                     // Only the first failed file is described in the report.
-                    var firstOrDefault = phy.GetFiles().FirstOrDefault(file => file.IsFailed());
-                    if (firstOrDefault != null)
+                    var firstFailed = phy.GetFiles().FirstOrDefault(file => file.IsFailed());
+                    if (firstFailed != null)
                     {
-                        string s3 = DescribeFileError(firstOrDefault.GetErrorMessage());
-                        if (!string.IsNullOrEmpty(s3))
+                        string fileErrorText = DescribeFileError(firstFailed.GetErrorMessage());
+                        if (!string.IsNullOrEmpty(fileErrorText))
                         {
-                            sb.AppendLine(ResourceStrings.Get(-116904692) + s3);
+                            sb.AppendLine(ResourceStrings.Get(-116904692) + fileErrorText);
                         }
 
-                        if (!string.IsNullOrWhiteSpace(firstOrDefault.GetErrorMessage()))
+                        if (!string.IsNullOrWhiteSpace(firstFailed.GetErrorMessage()))
                         {
-                            sb.AppendLine(ResourceStrings.Get(-116904645) + firstOrDefault.GetErrorMessage());
+                            sb.AppendLine(ResourceStrings.Get(-116904645) + firstFailed.GetErrorMessage());
                         }
                     }
                 }
@@ -567,10 +567,10 @@ public sealed partial class CapacityResultView : UserControl
         }
 
         sb.AppendLine(ResourceStrings.Get(-116903343));
-        sb.AppendLine(ResourceStrings.Get(-116903348) + bootTime.ToString(ResourceStrings.Get(-116903303)));
+        sb.AppendLine(ResourceStrings.Get(-116903348) + startTime.ToString(ResourceStrings.Get(-116903303)));
         // Hours come from TotalHours so runs over a day keep counting hours. Minutes and seconds
         // are the remainder parts.
-        sb.AppendLine(ResourceStrings.Get(-116903277) + ((int)uptime.TotalHours).ToString(ResourceStrings.Get(-116907098)) + ResourceStrings.Get(-116909817) + uptime.Minutes.ToString(ResourceStrings.Get(-116907098)) + ResourceStrings.Get(-116909817) + uptime.Seconds.ToString(ResourceStrings.Get(-116907098)));
+        sb.AppendLine(ResourceStrings.Get(-116903277) + ((int)totalElapsed.TotalHours).ToString(ResourceStrings.Get(-116907098)) + ResourceStrings.Get(-116909817) + totalElapsed.Minutes.ToString(ResourceStrings.Get(-116907098)) + ResourceStrings.Get(-116909817) + totalElapsed.Seconds.ToString(ResourceStrings.Get(-116907098)));
         sb.AppendLine();
         sb.AppendLine(ResourceStrings.Get(-116903288));
         sb.AppendLine();
