@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -278,7 +280,7 @@ namespace App.Media
         /// block. If the task faulted or was cancelled, Result throws an AggregateException into
         /// the continuation task.
         /// </summary>
-        private ScanResult StoreLastResult(System.Threading.Tasks.Task<ScanResult> e)
+        private ScanResult StoreLastResult(Task<ScanResult> e)
         {
             return this.LastResult = e.Result;
         }
@@ -289,13 +291,13 @@ namespace App.Media
         }
 
         /// <summary>
-        /// Shows the step bar with label e and step number m (1 to 5 across the wizard) and hides
+        /// Shows the step bar with label and step number (1 to 5 across the wizard) and hides
         /// the content header.
         /// </summary>
-        private void ShowStep(string e, int m)
+        private void ShowStep(string label, int step)
         {
-            this.stepLabel.Text = e;
-            this.stepIndicator.CurrentStep = m;
+            this.stepLabel.Text = label;
+            this.stepIndicator.CurrentStep = step;
             this.stepPanelBorder.Visibility = Visibility.Visible;
             this.contentBorder.Visibility = Visibility.Collapsed;
         }
@@ -305,14 +307,14 @@ namespace App.Media
         /// enabled, the action title and whether the primary button shows. Every page after the
         /// welcome page calls it, so the change button stays hidden except on the result page.
         /// </summary>
-        private void ConfigureActions(string e, Action m, Action t, bool u, string @as, bool by)
+        private void ConfigureActions(string status, Action primary, Action next, bool nextEnabled, string actionTitle, bool showPrimary)
         {
-            this.primaryAction = m;
-            this.nextAction = t;
-            this.actionTitleText.Text = @as;
-            this.statusText.Text = e;
-            this.nextButton.IsEnabled = u;
-            this.primaryButton.Visibility = (by ? Visibility.Visible : Visibility.Collapsed);
+            this.primaryAction = primary;
+            this.nextAction = next;
+            this.actionTitleText.Text = actionTitle;
+            this.statusText.Text = status;
+            this.nextButton.IsEnabled = nextEnabled;
+            this.primaryButton.Visibility = (showPrimary ? Visibility.Visible : Visibility.Collapsed);
             this.actionPanel.Visibility = Visibility.Collapsed;
             this.changeButton.Visibility = Visibility.Collapsed;
             this.actionBorder.Visibility = Visibility.Visible;
@@ -450,21 +452,19 @@ namespace App.Media
             // A scan starts only when the session reports IsPassed(), the connection state is one of the
             // two listed, and the item yields a non-negative disk index. A null Source gives -1 and
             // skips it.
-            bool flag = this.CurrentSession?.IsPassed() ?? false;
-            if (flag)
+            if (this.CurrentSession?.IsPassed() ?? false)
             {
-                flag = this.connectionState == ConnectionState.FullCapacity || this.connectionState == ConnectionState.NonFullCapacityNoBackup;
-                if (flag)
+                if (this.connectionState == ConnectionState.FullCapacity || this.connectionState == ConnectionState.NonFullCapacityNoBackup)
                 {
-                    int num = item.Source?.GetDiskIndex() ?? -1;
-                    if (num >= 0)
+                    int diskIndex = item.Source?.GetDiskIndex() ?? -1;
+                    if (diskIndex >= 0)
                     {
                         ConnectionState scenario = Installer.GetScenario(this.connectionState, item.Source.GetTotalBytes());
                         // The scan is not awaited, so the result page is built at once. The
                         // continuation is scheduled on the UI context so LastResult is set on the
                         // dispatcher thread.
-                        Installer.ScanAsync(num, scenario, default(global::System.Threading.CancellationToken))
-                            .ContinueWith<ScanResult>(new Func<global::System.Threading.Tasks.Task<ScanResult>, ScanResult>(this.StoreLastResult), global::System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
+                        Installer.ScanAsync(diskIndex, scenario, CancellationToken.None)
+                            .ContinueWith<ScanResult>(new Func<Task<ScanResult>, ScanResult>(this.StoreLastResult), TaskScheduler.FromCurrentSynchronizationContext());
                     }
                 }
             }
