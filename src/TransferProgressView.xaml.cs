@@ -12,7 +12,7 @@ namespace App.Media
     {
         private readonly MediaItem context;
 
-        private readonly string requestLabel;
+        private readonly string targetFolder;
 
         private CancellationTokenSource cancellation;
         private readonly CheckService engine = new CheckService();
@@ -38,10 +38,10 @@ namespace App.Media
         private readonly bool optionFlag;
         private readonly Stopwatch stopwatch = new Stopwatch();
 
-        public TransferProgressView(MediaItem context, string label = null, bool option = false)
+        public TransferProgressView(MediaItem context, string folder = null, bool option = false)
         {
             this.context = context;
-            requestLabel = label ?? string.Empty;
+            targetFolder = folder ?? string.Empty;
             optionFlag = option;
 
             InitializeComponent();
@@ -106,7 +106,7 @@ namespace App.Media
             chunkCount = (source.GetTotalBytes() / chunkSize) + (source.GetTotalBytes() % chunkSize > 0 ? 1UL : 0UL);
             totalBytes = source.GetTotalBytes();
             doneBytes = 0;
-            totalText = FormatSize((long)source.GetTotalBytes());
+            totalText = FormatSize(source.GetTotalBytes());
             sizeText.Text = ResourceStrings.Get(-116908572) + totalText;
 
             var request = new TransferRequest {
@@ -116,7 +116,7 @@ namespace App.Media
 
             request.SetFlag(default(RequestFlag));
             request.SetVerify(true);
-            request.SetFolder(requestLabel);
+            request.SetFolder(targetFolder);
 
             stopwatch.Restart();
             running = true;
@@ -248,7 +248,7 @@ namespace App.Media
 
             elapsedText.Text = FormatTime(stopwatch.Elapsed);
             remainingText.Text = FormatRemaining(stopwatch.Elapsed, done, totalBytes);
-            sizeText.Text = FormatSize((long)done) + ResourceStrings.Get(-116907228) + totalText;
+            sizeText.Text = FormatSize(done) + ResourceStrings.Get(-116907228) + totalText;
         }
 
         private void ShowError(string message)
@@ -268,9 +268,9 @@ namespace App.Media
             }));
         }
 
-        private static string FormatSize(long value)
+        private static string FormatSize(ulong value)
         {
-            return ByteFormatter.Format((ulong)value);
+            return ByteFormatter.Format(value);
         }
 
         private static string FormatTime(TimeSpan time)
@@ -347,7 +347,7 @@ namespace App.Media
                 // Counts the chunk index plus one chunks as done, capped at chunkCount and then at
                 // totalBytes. For 250,000,000 bytes and chunk index 2 this gives 300,000,000, which
                 // is clamped to 250,000,000.
-                var done = (ulong)Math.Min(report.GetChunkIndex() + 1UL, chunkCount) * chunkSize;
+                var done = Math.Min(report.GetChunkIndex() + 1UL, chunkCount) * chunkSize;
                 doneBytes = Math.Min(done, totalBytes);
             }
         }
