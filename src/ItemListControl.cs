@@ -90,12 +90,12 @@ public sealed partial class ItemListControl : UserControl
         // processes the message.
         if (msg == 537)
         {
-            int num = wParam.ToInt32();
-            if (num == 32768)
+            int eventCode = wParam.ToInt32();
+            if (eventCode == 32768)
             {
                 ReloadAsync(1000);
             }
-            else if (num == 32772)
+            else if (eventCode == 32772)
             {
                 ReloadAsync(0);
             }

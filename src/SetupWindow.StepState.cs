@@ -7,9 +7,9 @@ namespace App.Media
             /// <summary>
             /// Next is enabled while the item list has a selection.
             /// </summary>
-            public void SetNextEnabled(bool e)
+            public void SetNextEnabled(bool enabled)
             {
-                this.owner.nextButton.IsEnabled = e;
+                this.owner.nextButton.IsEnabled = enabled;
             }
 
             /// <summary>
