@@ -51,7 +51,7 @@ public sealed partial class CapacityCheckWindow : UserControl
         TransferRequest request = new TransferRequest
         {
             Source = item.Source,
-            ChunkSize = 100000000UL
+            ChunkSize = TransferRequest.DefaultChunkSize
         };
         request.SetFlag(RequestFlag.Quick);
         request.SetVerify(true);

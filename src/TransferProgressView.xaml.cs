@@ -100,7 +100,7 @@ namespace App.Media
             elapsedText.Text = ResourceStrings.Get(-116908596);
             remainingText.Text = ResourceStrings.Get(-116908560);
 
-            chunkSize = 100000000UL;
+            chunkSize = TransferRequest.DefaultChunkSize;
             // Rounds up so a partial final chunk still counts. For example, 250,000,000 bytes
             // gives 2 full chunks plus a remainder, so 3 chunks.
             chunkCount = (source.GetTotalBytes() / chunkSize) + (source.GetTotalBytes() % chunkSize > 0 ? 1UL : 0UL);

@@ -18,6 +18,11 @@ public enum RequestFlag
 /// </summary>
 public sealed class TransferRequest
 {
+    /// <summary>
+    /// The chunk size of the full run, which the quick capacity check uses too.
+    /// </summary>
+    public const ulong DefaultChunkSize = 100000000UL;
+
     internal RequestFlag flag;
     internal bool verify;
     internal string folder;
